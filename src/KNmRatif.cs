@@ -68,6 +68,11 @@ namespace KNmRatifBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            if (this.com != null)
+            {
+                ((System.ServiceModel.IClientChannel)this.com).Abort();
+            }
+
             this.com =
                 new ServiceWrapper<IKNmRatifWCF>(valueA, valueB).Channel;
         }
@@ -109,17 +114,10 @@ namespace KNmRatifBD
 
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                this.InicializaServer();
-                var result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (result == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return result;
+                // The server may have applied the delta already, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -566,15 +564,10 @@ namespace KNmRatifBD
 
                 return results;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                this.InicializaServer();
-                var dataIn = (object[])pDataIN;
-                object[] dataOUT;
-                var results = this.com.EjecutarSQL(dataIn, out dataOUT, out pStError);
-                pDataOUT = dataOUT;
-
-                return results;
+                // The server may have run the statement already, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

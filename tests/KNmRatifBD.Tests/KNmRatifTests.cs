@@ -3,9 +3,13 @@ namespace KNmRatifBD.Tests
     using System;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
     using System.Text;
+    using System.Threading;
+
+    using KNmRatifBD.ServiceReference;
 
     using KNmRatifWCF;
 
@@ -220,7 +224,7 @@ namespace KNmRatifBD.Tests
         {
             // Under Mono only the first call on a lost channel sees the timeout, so each call has
             // a KNmRatif of its own.
-            var servers = new[] { this.Login(), this.Login(), this.Login(), this.Login() };
+            var servers = new[] { this.Login(), this.Login(), this.Login() };
             Write(servers[0], "RECON", "r1");
             this.Restart();
             object dataOut;
@@ -231,7 +235,54 @@ namespace KNmRatifBD.Tests
             Assert.Equal(0, servers[1].Procesar(new object[] { "x" }, out dataOut, out error));
             Assert.NotEmpty(error);
             Assert.Equal("1:r1", Read(servers[2], "RECON", DBNull.Value, "", out ownerData));
-            Assert.Equal(1, servers[3].EjecutarSQL(new object[] { "SELECT * FROM RECON" }, out dataOut, out error));
+        }
+
+        [Fact]
+        public void ATimedOutWrite_IsReportedAndNotSentAgain()
+        {
+            this.host.Abort();
+            this.host = new ServiceHost(typeof(SlowService));
+            this.host.AddServiceEndpoint(typeof(IKNmRatifWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + this.port + "/IKNmRatifWCF");
+            this.host.Open();
+            var servers = new[] { this.Login(), this.Login() };
+            foreach (var server in servers)
+            {
+                // The client waits a minute by default; the slow writes outlast one second.
+                var channel = typeof(KNmRatif).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+                ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+            }
+
+            object dataOut;
+            string error;
+            object ownerData;
+
+            Assert.Contains("ingrese nuevamente", Assert.Throws<COMException>(() => Write(servers[0], "LENTO", "w1")).Message);
+            Assert.Contains("ingrese nuevamente", Assert.Throws<COMException>(() => servers[1].EjecutarSQL(new object[] { "SELECT * FROM LENTO" }, out dataOut, out error)).Message);
+            Assert.Equal(1, SlowService.SqlCalls);
+            Assert.Equal("1:w1", Read(this.Login(), "LENTO", DBNull.Value, "", out ownerData));
+        }
+
+        /// <summary>
+        /// The stand-in, but AS_ApplyUpdates and EjecutarSQL answer two seconds after their work.
+        /// </summary>
+        public class SlowService : Service, IKNmRatifWCF
+        {
+            public static int SqlCalls;
+
+            public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                var result = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                Thread.Sleep(2000);
+                return result;
+            }
+
+            public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                Interlocked.Increment(ref SqlCalls);
+                var results = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+                Thread.Sleep(2000);
+                return results;
+            }
         }
 
         [Fact]
