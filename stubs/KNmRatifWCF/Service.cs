@@ -20,11 +20,12 @@ namespace KNmRatifWCF
         private string company;
 
         /// <summary>
-        /// Opens the host at the address that ServiceWrapper builds for this port.
+        /// Opens the host of this service, or of the subclass given, at the address that
+        /// ServiceWrapper builds for this port.
         /// </summary>
-        public static ServiceHost Open(int port)
+        public static ServiceHost Open(int port, Type service = null)
         {
-            var host = new ServiceHost(typeof(Service));
+            var host = new ServiceHost(service ?? typeof(Service));
             host.AddServiceEndpoint(typeof(IKNmRatifWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKNmRatifWCF");
             host.Open();
             return host;

@@ -241,9 +241,7 @@ namespace KNmRatifBD.Tests
         public void ATimedOutWrite_IsReportedAndNotSentAgain()
         {
             this.host.Abort();
-            this.host = new ServiceHost(typeof(SlowService));
-            this.host.AddServiceEndpoint(typeof(IKNmRatifWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + this.port + "/IKNmRatifWCF");
-            this.host.Open();
+            this.host = Service.Open(this.port, typeof(SlowService));
             var servers = new[] { this.Login(), this.Login() };
             foreach (var server in servers)
             {
