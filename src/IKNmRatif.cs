@@ -15,7 +15,7 @@ namespace KNmRatifBD
         /// <summary>
         /// Call this first: every other member uses the channel it creates.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

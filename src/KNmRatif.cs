@@ -37,7 +37,7 @@ namespace KNmRatifBD
         /// </summary>
         void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             // A result of 1 means the login was refused, so the retry is stopped with the server's
             // text. On a connection failure or timeout, ProgramLogin returns 0 instead of
             // throwing, so this check does not stop the retry in that case.
@@ -57,24 +57,24 @@ namespace KNmRatifBD
         /// <summary>
         /// These keep the Set_Appserver arguments so a reconnect can rebuild the same channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Part of IKNmRatif. It must run before any other call, because every call goes through
         /// the channel created here.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = host;
+            this.g_port = port;
             if (this.com != null)
             {
                 ((System.ServiceModel.IClientChannel)this.com).Abort();
             }
 
             this.com =
-                new ServiceWrapper<IKNmRatifWCF>(valueA, valueB).Channel;
+                new ServiceWrapper<IKNmRatifWCF>(host, port).Channel;
         }
 
         /// <summary>

@@ -8,14 +8,14 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// Connects to net.tcp://{valueA}:{valueB}/{contract type name}; valueA is the host of the
-        /// application server and valueB its port.
+        /// Connects to net.tcp://{host}:{port}/{contract type name}, where the application server
+        /// listens.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(
                 new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             this.Channel = factory.CreateChannel();
         }
 
