@@ -143,9 +143,9 @@ namespace KNmRatifBD
 
             // The contract requires object[], so a single value is wrapped in a one-element array.
             // For example, 5 becomes [5].
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
-                _param = ((object[])Params);
+                _param = (object[])Params;
             }
             else
             {
@@ -198,7 +198,7 @@ namespace KNmRatifBD
             // try block, so an InvalidCastException reaches the caller unwrapped.
             if (!(Data is DBNull))
             {
-                _param = ((object[])Data);
+                _param = (object[])Data;
             }
             else
             {
@@ -335,11 +335,10 @@ namespace KNmRatifBD
                 // The input is stored before the cast so that InicializaServer can replay exactly
                 // this payload, even if this attempt fails.
                 this.g_data_in = p_data_in;
+                object[] dataOUT;
                 // The input must be an object[]. Anything else throws InvalidCastException, which
                 // the last handler turns into a COMException.
-                var dataIN = (object[])p_data_in;
-                object[] dataOUT;
-                var results = this.com.ProgramLogin(dataIN, out dataOUT, out p_txtError);
+                var results = this.com.ProgramLogin((object[])p_data_in, out dataOUT, out p_txtError);
 
                 p_data_out = dataOUT;
                 return results;
@@ -464,9 +463,8 @@ namespace KNmRatifBD
         {
             try
             {
-                var parr = (object[])pArrPrograma;
                 object[] dataOUT;
-                this.com.BuscarPathProgramaArreglo(parr, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOUT);
                 pDataOUT = dataOUT;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -491,10 +489,7 @@ namespace KNmRatifBD
         {
             try
             {
-                var dataIn = (object[])pDataIN;
-                var results = this.com.GenerarRMT(dataIn);
-
-                return results;
+                return this.com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -518,8 +513,7 @@ namespace KNmRatifBD
         {
             try
             {
-                var dataIn = (object[])pDataIN;
-                this.com.AsignaEmpresa(dataIn);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -543,9 +537,8 @@ namespace KNmRatifBD
         {
             try
             {
-                var dataIn = (object[])pDataIN;
                 object[] dataOUT;
-                var results = this.com.EjecutarSQL(dataIn, out dataOUT, out pStError);
+                var results = this.com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
 
                 return results;
@@ -557,9 +550,8 @@ namespace KNmRatifBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                var dataIn = (object[])pDataIN;
                 object[] dataOUT;
-                var results = this.com.EjecutarSQL(dataIn, out dataOUT, out pStError);
+                var results = this.com.EjecutarSQL((object[])pDataIN, out dataOUT, out pStError);
                 pDataOUT = dataOUT;
 
                 return results;
@@ -579,9 +571,8 @@ namespace KNmRatifBD
         {
             try
             {
-                var dataIn = (object[])pDataIn;
                 object[] dataOut;
-                var results = this.com.Procesar(dataIn, out dataOut, out pStError);
+                var results = this.com.Procesar((object[])pDataIn, out dataOut, out pStError);
                 pDataOut = dataOut;
 
                 return results;
